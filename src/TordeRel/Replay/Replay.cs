@@ -120,6 +120,27 @@ public struct SerializedVector4
 
 [Serializable]
 [ProtoContract]
+public struct SerializedQuaternion
+{
+	[ProtoMember(1)] public Float16 x;
+	[ProtoMember(2)] public Float16 y;
+	[ProtoMember(3)] public Float16 z;
+	[ProtoMember(4)] public Float16 w;
+
+	public SerializedQuaternion(float x, float y, float z, float w)
+	{
+		this.x = x;
+		this.y = y;
+		this.z = z;
+		this.w = w;
+	}
+
+	public static implicit operator Quaternion(SerializedQuaternion q) { return new Quaternion(q.x, q.y, q.z, q.w); }
+	public static implicit operator SerializedQuaternion(Quaternion q) { return new SerializedQuaternion(q.x, q.y, q.z, q.w); }
+}
+
+[Serializable]
+[ProtoContract]
 public struct FloatKeyframe
 {
 	[ProtoMember(1)] public Float16 time;
