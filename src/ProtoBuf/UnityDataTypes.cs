@@ -86,8 +86,6 @@ namespace UnityDataTypes
 
         public void Set(int intValue)
         {
-            GetCurrentValue();
-
             // Choose a new random number
             i1 = _RandomInt();
 
