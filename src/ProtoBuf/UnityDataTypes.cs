@@ -21,10 +21,7 @@ namespace UnityDataTypes
         [ProtoMember(1)] public float x { get; set; }
         [ProtoMember(2)] public float y { get; set; }
 
-        /// <summary>
-        /// Builds a Vector3 with z = 0, which then converts implicitly to Vector2.
-        /// </summary>
-        public static implicit operator Vector2(float2 v) { return new Vector3(v.x, v.y); }
+        public static implicit operator Vector2(float2 v) { return new Vector2(v.x, v.y); }
         public static implicit operator float2(Vector2 v) { return new float2(v.x, v.y); }
     }
 

@@ -26,10 +26,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public Vector3(float x, float y) : this(x, y, 0f) { }
-
-        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
     }
 
     public struct Vector4
