@@ -88,7 +88,7 @@ public class SerializedLevel
 
     /// <summary>
     /// AsReference lets the autosave and a list entry share one serialized
-    /// SavegameSerializedBridgeSavegame instance instead of writing it twice; removing it on an
+    /// SerializedBridgeSavegame instance instead of writing it twice; removing it on an
     /// existing field changes the wire format of saves already on disk.
     /// </summary>
     [ProtoMember(10, AsReference = true)]
